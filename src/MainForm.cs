@@ -446,11 +446,12 @@ namespace JalsaVik
             // The clone is taken before Remove so the clipboard keeps the node and its children
             // after they leave the tree.
             copyTreeNodes = (CustomTreeNodeClass)treeView.SelectedNode.Clone();
+            TreeNode parentNode = treeView.SelectedNode.Parent;
             treeView.SelectedNode.Remove();
             SetDirty(true);
             RenewTotalItemCounter();
             //ツリー番号を更新
-            ReNumberlingNodes(treeView.SelectedNode.Parent);
+            ReNumberlingNodes(parentNode);
         }
 
         private void copyToolStripMenuItem_Click(object sender, EventArgs e)

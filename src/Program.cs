@@ -6,6 +6,16 @@ using System.Resources;
 
 namespace JalsaVik
 {
+    static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            Application.EnableVisualStyles();
+            Application.Run(new MainForm());
+        }
+    }
+
     // プロパティグリッドにメニュー項目のプロパティを設定するためのクラス
     class ItemPropertyClass
     {
