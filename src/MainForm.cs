@@ -285,7 +285,7 @@ namespace JalsaVik
                 treeView.SelectedNode = e.Node;
 
                 //右マウスクリック直後もリスト表示するように対処
-                e.Node.ContextMenuStrip.Show(e.X, e.Y);
+                e.Node.ContextMenuStrip.Show(treeView, e.X, e.Y);
             }
         }
 
@@ -520,6 +520,8 @@ namespace JalsaVik
                     case DialogResult.Yes:
                         //保存して履行
                         saveToolStripMenuItem_Click(null, null);
+                        // A failed or cancelled save leaves the changes unsaved, so stop here.
+                        if (GetDirty()) { return; }
                         break;
                     case DialogResult.Cancel:
                         //処理終了
@@ -574,6 +576,8 @@ namespace JalsaVik
                     case DialogResult.Yes:
                         //保存して履行
                         saveToolStripMenuItem_Click(null, null);
+                        // A failed or cancelled save leaves the changes unsaved, so stop here.
+                        if (GetDirty()) { return; }
                         break;
                     case DialogResult.Cancel:
                         //処理終了
@@ -712,6 +716,8 @@ namespace JalsaVik
                     case DialogResult.Yes:
                         //保存して履行
                         saveToolStripMenuItem_Click(null, null);
+                        // A failed or cancelled save leaves the changes unsaved, so stop here.
+                        if (GetDirty()) { return; }
                         break;
                     case DialogResult.Cancel:
                         //処理終了

@@ -80,6 +80,27 @@ namespace JalsaVik.Tests
 
         private string Counter { get { return Field<ToolStripStatusLabel>("toolLabel_TotalItemCounter").Text; } }
 
+        // Clicks the buttons, one a tick, in the dialogs that open over the form.
+        private void Answer(params string[] buttons)
+        {
+            int next = 0;
+            Timer timer = new Timer { Interval = 100 };
+            timer.Tick += (sender, e) =>
+            {
+                Button button = Application.OpenForms.Cast<Form>().Where(f => f != form)
+                    .SelectMany(f => f.Controls.OfType<Button>()).FirstOrDefault(b => b.Text == buttons[next]);
+                if (button != null)
+                {
+                    if (++next == buttons.Length)
+                    {
+                        timer.Dispose();
+                    }
+                    button.PerformClick();
+                }
+            };
+            timer.Start();
+        }
+
         [Fact]
         public void StartShowsTheTopEntryAndTheCounter()
         {
@@ -224,6 +245,17 @@ namespace JalsaVik.Tests
             {
                 File.Delete(path);
             }
+        }
+
+        [Fact]
+        public void ExitKeepsTheWindowWhenTheSaveFails()
+        {
+            Click(Root, "folderToolStripMenuItem");
+            typeof(MainForm).GetField("m_strFilePath", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, Path.GetTempPath());
+            Answer("Yes", "OK");
+            Item("exitToolStripMenuItem").PerformClick();
+            Assert.True(form.Visible);
+            Assert.StartsWith("[*]", form.Text);
         }
 
         [Fact]
