@@ -459,7 +459,7 @@ namespace JalsaVik
             if (copyTreeNodes != null) { copyTreeNodes.Nodes.Clear(); }
             copyTreeNodes = (CustomTreeNodeClass)treeView.SelectedNode.Clone();
             //ツリー番号は更新しない
-            ReBuildContextMenu((TreeNode)treeView.SelectedNode);
+            ReBuildContextMenu(treeView.SelectedNode);
         }
 
         private void pasteToolStripMenuItem_Click(object sender, EventArgs e)
@@ -554,7 +554,7 @@ namespace JalsaVik
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(this, ex.Message.ToString(), Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(this, ex.Message, Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
                 }
             }
         }
@@ -612,7 +612,7 @@ namespace JalsaVik
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(this, ex.Message.ToString(), Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                    MessageBox.Show(this, ex.Message, Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
                 }
             }
         }
@@ -658,7 +658,7 @@ namespace JalsaVik
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(this, ex.Message.ToString(), Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                        MessageBox.Show(this, ex.Message, Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
                     }
                 }
             }
@@ -692,7 +692,7 @@ namespace JalsaVik
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(this, ex.Message.ToString(), Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
+                        MessageBox.Show(this, ex.Message, Properties.Resources.TITLE_ERROR, MessageBoxButtons.OK, MessageBoxIcon.Hand, MessageBoxDefaultButton.Button1);
                     }
                 }
             }

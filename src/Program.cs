@@ -302,11 +302,9 @@ namespace MenuDescription
 
         public static string GetString(string name)
         {
-            string str = null;
             // ResourceManager returns null when the name has no entry, so the description can
             // become null rather than the key.
-            str = rm.GetString(name);
-            return str;
+            return rm.GetString(name);
         }
     }
 }
